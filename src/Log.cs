@@ -6,6 +6,7 @@ namespace UniLib.Logger
     public class Log
     {
         static StreamWriter sw = null;
+        static readonly object sync = new object();
 
         static LEVELS level = LEVELS.LVL_ERROR;
         static string file = "default.log";
@@ -64,6 +65,8 @@ namespace UniLib.Logger
         /// </summary>
         static int LogWriter(System.Diagnostics.StackTrace st, string msg, LEVELS lvl)
         {
+            // One entry at a time: the shared writer is opened, written and closed under the lock.
+            lock (sync)
             try
             {
                 // A null message returns -1 before the level check, but the public wrappers
@@ -148,10 +151,15 @@ namespace UniLib.Logger
         /// </summary>
         public void SaveTransLog(string msg, string filename)
         {
+            lock (sync)
             try
             {
                 if (sw == null)
+                {
                     OpenFile(file, dir);
+                    sw.Close();
+                    sw = null;
+                }
 
                 filename = transdir + "//" + filename;
 
@@ -173,8 +181,7 @@ namespace UniLib.Logger
 
         public static int SetLevel(LEVELS lvl)
         {
-            // Values below LVL_DEBUG are clamped up; control then falls into the switch and logs
-            // the level a second time.
+            // Values below LVL_DEBUG are clamped up to LVL_DEBUG.
             if ((int) lvl < (int) LEVELS.LVL_DEBUG )
             {
                  level = LEVELS.LVL_DEBUG;
@@ -183,7 +190,7 @@ namespace UniLib.Logger
             }
 
             // Values above LVL_FATAL are clamped down to LVL_FATAL.
-            if ((int)lvl > (int)LEVELS.LVL_FATAL)
+            else if ((int)lvl > (int)LEVELS.LVL_FATAL)
             {
                 level = LEVELS.LVL_FATAL;
                 Fatal("Log Level: [" + LEVELS.LVL_FATAL + "]");

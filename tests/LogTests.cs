@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
 using UniLib.Logger;
 using Xunit;
 
@@ -52,6 +54,20 @@ namespace UniLib.Logger.Tests
             Assert.Matches(@"^LVL_INFO\|[^|]+\|kept$", last);
             Assert.Equal(last + Environment.NewLine, echo.ToString());
             Assert.DoesNotContain("dropped", File.ReadAllText(DayFile("test.log")));
+
+            // Entries logged from many threads at once are all kept.
+            Console.SetOut(TextWriter.Null);
+            try
+            {
+                Thread[] threads = Array.ConvertAll(new Thread[4], _ => new Thread(() => { for (int i = 0; i < 1000; i++) Log.Info("entry " + i); }));
+                Array.ForEach(threads, t => t.Start());
+                Array.ForEach(threads, t => t.Join());
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal(4000, Array.FindAll(Lines(), l => Regex.IsMatch(l, @"^LVL_INFO\|[^|]+\|entry \d+$")).Length);
         }
 
         [Fact]
@@ -126,7 +142,8 @@ namespace UniLib.Logger.Tests
             Log log = new Log("test.log", dir);
             log.SaveTransLog("first", "trans.txt");
             log.SaveTransLog("second", "trans.txt");
-            Log.Fatal("closes the day's log");
+            // The day's log is left closed, so another writer may take it alone.
+            new FileStream(DayFile("test.log"), FileMode.Open, FileAccess.Write, FileShare.None).Close();
 
             string dashes = "----------------------------------" + Environment.NewLine;
             Assert.Equal(dashes + "first" + dashes + "second", File.ReadAllText(DayFile("trans.txt")));
