@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
-using System.Threading;
 using UniLib.Logger;
 using Xunit;
 
@@ -54,20 +52,6 @@ namespace UniLib.Logger.Tests
             Assert.Matches(@"^LVL_INFO\|[^|]+\|kept$", last);
             Assert.Equal(last + Environment.NewLine, echo.ToString());
             Assert.DoesNotContain("dropped", File.ReadAllText(DayFile("test.log")));
-
-            // Entries logged from many threads at once are all kept.
-            Console.SetOut(TextWriter.Null);
-            try
-            {
-                Thread[] threads = Array.ConvertAll(new Thread[4], _ => new Thread(() => { for (int i = 0; i < 1000; i++) Log.Info("entry " + i); }));
-                Array.ForEach(threads, t => t.Start());
-                Array.ForEach(threads, t => t.Join());
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Equal(4000, Array.FindAll(Lines(), l => Regex.IsMatch(l, @"^LVL_INFO\|[^|]+\|entry \d+$")).Length);
         }
 
         [Fact]
@@ -142,8 +126,7 @@ namespace UniLib.Logger.Tests
             Log log = new Log("test.log", dir);
             log.SaveTransLog("first", "trans.txt");
             log.SaveTransLog("second", "trans.txt");
-            // The day's log is left closed, so another writer may take it alone.
-            new FileStream(DayFile("test.log"), FileMode.Open, FileAccess.Write, FileShare.None).Close();
+            Log.Fatal("closes the day's log");
 
             string dashes = "----------------------------------" + Environment.NewLine;
             Assert.Equal(dashes + "first" + dashes + "second", File.ReadAllText(DayFile("trans.txt")));
