@@ -126,7 +126,6 @@ namespace UniLib.Logger.Tests
             Log log = new Log("test.log", dir);
             log.SaveTransLog("first", "trans.txt");
             log.SaveTransLog("second", "trans.txt");
-            Log.Fatal("closes the day's log");
 
             string dashes = "----------------------------------" + Environment.NewLine;
             Assert.Equal(dashes + "first" + dashes + "second", File.ReadAllText(DayFile("trans.txt")));
