@@ -76,7 +76,7 @@ namespace UniLib.Logger
 
                 // Only entries at or above the minimum severity are written; the default minimum
                 // is LVL_ERROR, so Debug, Info and Warn are dropped until SetLevel lowers it.
-                if ((int)lvl >= (int)level)
+                if (lvl >= level)
                 {
                     if (sw == null)
                         OpenFile(file, dir);
@@ -182,7 +182,7 @@ namespace UniLib.Logger
         public static int SetLevel(LEVELS lvl)
         {
             // Values below LVL_DEBUG are clamped up to LVL_DEBUG.
-            if ((int) lvl < (int) LEVELS.LVL_DEBUG )
+            if (lvl < LEVELS.LVL_DEBUG)
             {
                  level = LEVELS.LVL_DEBUG;
 
@@ -190,7 +190,7 @@ namespace UniLib.Logger
             }
 
             // Values above LVL_FATAL are clamped down to LVL_FATAL.
-            else if ((int)lvl > (int)LEVELS.LVL_FATAL)
+            else if (lvl > LEVELS.LVL_FATAL)
             {
                 level = LEVELS.LVL_FATAL;
                 Fatal("Log Level: [" + LEVELS.LVL_FATAL + "]");
