@@ -81,7 +81,7 @@ namespace UniLib.Logger
                     if (sw == null)
                         OpenFile(file, dir);
 
-                    string time = DateTime.Now.ToLongTimeString().ToString();
+                    string time = DateTime.Now.ToLongTimeString();
                     if (st != null)
                     {
                         System.Diagnostics.StackFrame sf = st.GetFrame(0);
@@ -130,9 +130,7 @@ namespace UniLib.Logger
 
             // The day folder is fixed when the file is opened, for example "Log//20240131"; since
             // OpenFile runs per entry, writes after midnight go to the new day's folder.
-            transdir = System.DateTime.Now.ToString("yyyyMMdd");
-            
-            transdir = dir + "//" + transdir;
+            transdir = dir + "//" + DateTime.Now.ToString("yyyyMMdd");
 
             if (!Directory.Exists(transdir))
                 Directory.CreateDirectory(transdir);
